@@ -487,7 +487,7 @@ namespace SensorStick_Gui
             status.Text = sb.ToString();
         }
 
-        private void updateMin(TextBox tb, PlotSurface2D p)
+        private bool updateMin(TextBox tb, PlotSurface2D p)
         { 
             double new_value;
             try
@@ -500,12 +500,13 @@ namespace SensorStick_Gui
             {
                 SetStatus("wrong input", true);
                 tb.Text = p.YAxis1.WorldMin.ToString();
-                return;
+                return false;
             }
             p.YAxis1.WorldMin = new_value;
             SetStatus("running",false);
+            return true;
         }
-        private void updateMax(TextBox tb, PlotSurface2D p)
+        private bool updateMax(TextBox tb, PlotSurface2D p)
         {
             double new_value;
             try
@@ -518,52 +519,56 @@ namespace SensorStick_Gui
             {
                 SetStatus("wrong input", true);
                 tb.Text = p.YAxis1.WorldMax.ToString();
-                return;
+                return false;
             }
             p.YAxis1.WorldMax = new_value;
             SetStatus("running", false);
+            return true;
         }
 
         private void accUpdate_Click(object sender, EventArgs e)
         {
-            updateMin(accMin, accPlot);
-            updateMax(accMax, accPlot);
+            if (updateMin(accMin, accPlot))
+                updateMax(accMax, accPlot);
             accPlot.Refresh();
         }
 
         private void photoUpdate_Click(object sender, EventArgs e)
         {
-            updateMin(photoMin, photoPlot);
-            updateMax(photoMax, photoPlot);
+            if (updateMin(photoMin, photoPlot))
+                updateMax(photoMax, photoPlot);
         }
 
         private void compassUpdate_Click(object sender, EventArgs e)
         {
-            updateMin(compassMin, compassPlot);
-            updateMax(compassMax, compassPlot);
+            if (updateMin(compassMin, compassPlot))
+                updateMax(compassMax, compassPlot);
         }
 
         private void tempUpdate_Click(object sender, EventArgs e)
         {
-            updateMin(tempMin, tempPlot);
-            updateMax(tempMax, tempPlot);
+            if (updateMin(tempMin, tempPlot))
+                updateMax(tempMax, tempPlot);
         }
 
         private void humidUpdate_Click(object sender, EventArgs e)
         {
-            updateMin(humidMin, humidPlot);
-            updateMax(humidMax, humidPlot);
+            if (updateMin(humidMin, humidPlot))
+                updateMax(humidMax, humidPlot);
         }
 
         private void presUpdate_Click(object sender, EventArgs e)
         {
-            updateMin(presMin, presPlot);
-            updateMax(presMax, presPlot);
+            if (updateMin(presMin, presPlot))
+                updateMax(presMax, presPlot);
         }
 
         private void timeSeriesPlot_Load(object sender, EventArgs e)
         {
-
+            running = true;
+            xfers = new Thread(run);
+            xfers.IsBackground = true;
+            xfers.Start();
         }
         bool stopped;
         private void start_Click(object sender, EventArgs e)
