@@ -21,6 +21,7 @@ namespace SensorStick
         [STAThread]
         public static void Main(string[] args)
         {
+            Application.EnableVisualStyles();
             NameValueCollection settings = ConfigurationManager.AppSettings;
             string port = args.Length > 0 ? args[0] : settings["port"];
             int displaySec = Convert.ToInt32(settings["displaySec"]);
@@ -45,10 +46,11 @@ namespace SensorStick
             mySS.clearbuf();
             mySS.config();
             mySS.start();
+            timeSeriesPlot plot = new timeSeriesPlot(displaySec, ss);
             Thread reader = new Thread(() =>
             {
                 int nPacket = 0;
-                while (true)
+                while (!plot.IsDisposed)
                 {
                     Packet[] packets = mySS.read(n, ref nPacket);
                     if (nPacket > 0)
@@ -58,8 +60,7 @@ namespace SensorStick
             reader.IsBackground = true;
             reader.Start();
 
-            Application.EnableVisualStyles();
-            Application.Run(new timeSeriesPlot(displaySec, ss));
+            Application.Run(plot);
             mySS.stop();
             mySS.disconnect();
         }

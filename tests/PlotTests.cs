@@ -97,5 +97,25 @@ namespace SensorStick_Gui.Tests
                 Assert.Equal(10, y.WorldMin);
             }
         }
+
+        [Fact]
+        public void StartStopButtonPausesAndResumesTheStick()
+        {
+            using (Link link = new Link())
+            {
+                StickForm.mySS = new ssPCcom(link.Port, new ssSetting(), 10);
+                Assert.True(StickForm.mySS.connect());
+                Show(3600, 4);
+                ToolStripItem button = ((StatusStrip)Find<Control>("statusStrip1")).Items["start"];
+
+                button.PerformClick();
+                Assert.Equal(LinkTests.stop, link.Take(5));
+                Assert.Equal("Status: paused", Status);
+                button.PerformClick();
+                Assert.Equal(LinkTests.start, link.Take(5));
+                Assert.Equal("Status: running", Status);
+                StickForm.mySS.disconnect();
+            }
+        }
     }
 }
