@@ -5,7 +5,7 @@ namespace SensorStick_Gui.Tests
     static class Bytes
     {
         // A 39-byte stick packet (bb 10 22 00, checksum of bytes 5-38): timestamp in microseconds,
-        // then the 15 sensor words in Packet's order (acc X Y Z, light 1-4, temperature,
+        // then the 13 sensor words in Packet's order (acc X Y Z, light 1-4, temperature,
         // humidity, pressure, compass X Y Z).
         public static byte[] Packet(ulong time, params ushort[] words)
         {

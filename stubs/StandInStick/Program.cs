@@ -124,7 +124,7 @@ class StandInStick
         }
     }
 
-    // packet n of those sent at the fastest rate: bb 10 22 00, checksum, timestamp (us), 15 words
+    // packet n of those sent at the fastest rate: bb 10 22 00, checksum, timestamp (us), 13 words
     static void Packet(byte[] p, int at, long n, int fastest)
     {
         p[at] = 0xbb;
