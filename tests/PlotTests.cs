@@ -17,7 +17,7 @@ namespace SensorStick_Gui.Tests
         timeSeriesPlot form;
 
         // The window as StickForm runs it: shown, its worker reading StickForm.buf.
-        timeSeriesPlot Show(uint duration, int rate, params Packet[] packets)
+        void Show(uint duration, int rate, params Packet[] packets)
         {
             ssSetting ss = new ssSetting();
             ss.accRate = ss.photoRate = ss.pressureRate = (ushort)rate;
@@ -27,7 +27,6 @@ namespace SensorStick_Gui.Tests
             StickForm.buf.add(packets, packets.Length);
             form = new timeSeriesPlot(2, ss);
             form.Show();
-            return form;
         }
 
         T Find<T>(string name) where T : Control
@@ -35,7 +34,7 @@ namespace SensorStick_Gui.Tests
             return (T)form.Controls.Find(name, true)[0];
         }
 
-        internal string Status
+        string Status
         {
             get { return ((StatusStrip)Find<Control>("statusStrip1")).Items["status"].Text; }
         }
