@@ -11,6 +11,7 @@ namespace SensorStick_Gui
 		private ssSetting myss;
 		private byte[] buf;
 		private int bufsize;
+		private int nleft;
 		public int status;
 		
 		private byte[] startCommand={0xbb,0x02,0x00,0x10,0x00};
@@ -74,6 +75,7 @@ namespace SensorStick_Gui
 				myUSB.Read(dumpbuf,0,myUSB.BytesToRead);
 			}
 			catch{}
+			nleft=0;
 			myUSB.DiscardInBuffer();
 			myUSB.DiscardOutBuffer();
 		}
@@ -84,14 +86,16 @@ namespace SensorStick_Gui
 			Byte[] packet_buf=new Byte[PACKET_SIZE];
 			int goodbuf=0;
 			nPacket=0;
-			Byte[] dummybuf=new Byte[num];
+			Byte[] dummybuf=new Byte[nleft+num];
+			Array.Copy(buf,dummybuf,nleft);
 			try
 			{
-				num=myUSB.Read(dummybuf,0,num);
+				num=nleft+myUSB.Read(dummybuf,nleft,num);
 			}
 			catch(Exception)
 			{
 				goodbuf=0;
+				num=nleft;
 			}
 			Packet[] dummyPacket=null;
 			try{
@@ -120,6 +124,9 @@ namespace SensorStick_Gui
 			{
 				Console.Out.WriteLine("in ssPCcom read: "+e.Message.ToString());
 			}
+			//keep the bytes of a packet not yet complete for the next read
+			nleft=num-goodbuf;
+			Array.Copy(dummybuf,goodbuf,buf,0,nleft);
 			return dummyPacket;
 		}
 		private Byte simple_checksum(Byte[] packet)
@@ -470,6 +477,7 @@ namespace SensorStick_Gui
 			if(nget>buffer.Length)
 			{
 				temp=new T[buffer.Length];
+				nget=buffer.Length;
 			}
 			else
 			{

@@ -56,6 +56,16 @@ namespace SensorStick_Gui.Tests
                 Assert.Equal(2, n);
                 Assert.Equal(new ulong[] { 100, 300 }, new[] { p[0].TimeStamp, p[1].TimeStamp });
                 Assert.Equal(new int[] { 5, 9 }, new int[] { p[0].PhotoOne, p[1].PhotoOne });
+
+                // a packet split across two reads is kept, not lost
+                byte[] split = Bytes.Packet(400);
+                link.Send(split.Take(20).ToArray());
+                com.read(10, ref n);
+                Assert.Equal(0, n);
+                link.Send(split.Skip(20).ToArray());
+                p = com.read(10, ref n);
+                Assert.Equal(1, n);
+                Assert.Equal(400UL, p[0].TimeStamp);
                 com.disconnect();
             }
         }

@@ -70,6 +70,8 @@ namespace SensorStick_Gui.Tests
             Assert.Equal(new[] { 5, 6, 7 }, a.get(3));
             a.add(new[] { 10, 11, 12, 13, 14, 15, 16 }, 7);
             Assert.Equal(new[] { 12, 13, 14, 15, 16 }, a.get(5));
+            // asking for more than it holds gives all it holds
+            Assert.Equal(new[] { 12, 13, 14, 15, 16 }, a.get(7));
         }
     }
 }
