@@ -259,7 +259,7 @@ namespace SensorStick_Gui
                 return;
             }
 
-            UpdataGraph();
+            UpdateGraph();
         }
 
         private delegate void UpdateGUIDelegate();
@@ -387,7 +387,7 @@ namespace SensorStick_Gui
 
         }
 
-        public void UpdataGraph()
+        public void UpdateGraph()
         {
             try
             {
@@ -462,7 +462,7 @@ namespace SensorStick_Gui
                 }
                 running = false;
                 SetStatus("stopped", false);
-                UpdataGraph();
+                UpdateGraph();
             }
             catch (Exception ex)
             {
