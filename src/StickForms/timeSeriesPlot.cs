@@ -161,8 +161,8 @@ namespace SensorStick_Gui
                     {
                         if (addthis[2])
                         {
-                            tt[sizep2] = data[i].TimeStamp * dt;
-                            dtemp[sizep2++] = (short)data[i].Temperature;
+                            tt[sizet] = data[i].TimeStamp * dt;
+                            dtemp[sizet++] = (short)data[i].Temperature;
                         }
                         addthis[2] = !addthis[2];
                     }
@@ -181,8 +181,8 @@ namespace SensorStick_Gui
                     {
                         if (addthis[4])
                         {
-                            tp[sizet] = data[i].TimeStamp * dt;
-                            dpres[sizet++] = (short)data[i].Pressure;
+                            tp[sizep2] = data[i].TimeStamp * dt;
+                            dpres[sizep2++] = (short)data[i].Pressure;
                         }
                         addthis[4] = !addthis[4];
                     }
@@ -220,11 +220,11 @@ namespace SensorStick_Gui
                 sizep++;
             }
 
-            while (sizep2 > 0 && sizep2 < dtemp.Length)
+            while (sizet > 0 && sizet < dtemp.Length)
             {
-                tt[sizep2] = tt[sizep2 - 1];
-                dtemp[sizep2] = dtemp[sizep2 - 1];
-                sizep2++;
+                tt[sizet] = tt[sizet - 1];
+                dtemp[sizet] = dtemp[sizet - 1];
+                sizet++;
             }
 
             while (sizeh > 0 && sizeh < dhumid.Length)
@@ -234,11 +234,11 @@ namespace SensorStick_Gui
                 sizeh++;
             }
 
-            while (sizet > 0 && sizet < dpres.Length)
+            while (sizep2 > 0 && sizep2 < dpres.Length)
             {
-                tp[sizet] = tp[sizet - 1];
-                dpres[sizet] = dpres[sizet - 1];
-                sizet++;
+                tp[sizep2] = tp[sizep2 - 1];
+                dpres[sizep2] = dpres[sizep2 - 1];
+                sizep2++;
             }
 
             while (sizem > 0 && sizem < dmx.Length)
