@@ -122,7 +122,7 @@ namespace SensorStick_Gui
 			}
 			catch(Exception e)
 			{
-				Console.Out.WriteLine("in ssPCcom read: "+e.Message.ToString());
+				Console.Out.WriteLine("in ssPCcom read: "+e.Message);
 			}
 			//keep the bytes of a packet not yet complete for the next read
 			nleft=num-goodbuf;

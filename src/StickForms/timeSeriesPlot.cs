@@ -419,7 +419,7 @@ namespace SensorStick_Gui
             }
             catch (Exception ex)
             {
-                Console.Out.WriteLine("in updategraph: " + ex.Message.ToString());
+                Console.Out.WriteLine("in updategraph: " + ex.Message);
             }
         }
 
@@ -446,7 +446,7 @@ namespace SensorStick_Gui
                         }
                         catch (Exception ex)
                         {
-                            Console.Out.WriteLine("timeseries data add: " + ex.Message.ToString());
+                            Console.Out.WriteLine("timeseries data add: " + ex.Message);
                         }
                         try
                         {
@@ -454,7 +454,7 @@ namespace SensorStick_Gui
                         }
                         catch (Exception ex)
                         {
-                            Console.Out.WriteLine("updategraph " + ex.Message.ToString());
+                            Console.Out.WriteLine("updategraph " + ex.Message);
                         }
                         Thread.Sleep(500);
                         t = new TimeSpan(DateTime.Now.Ticks - startTime.Ticks);
@@ -466,7 +466,7 @@ namespace SensorStick_Gui
             }
             catch (Exception ex)
             {
-                System.Console.Out.WriteLine("timeseriesPlot.run " + ex.Message.ToString());
+                System.Console.Out.WriteLine("timeseriesPlot.run " + ex.Message);
             }
         }
 
